@@ -1597,6 +1597,7 @@ namespace DocuPagePro
 			this.Refresh();
 			if (template.Equals(""))
 			{
+				bInitializing = false;
 				return;
 			}
 			ClearTemplate();
@@ -1805,11 +1806,10 @@ namespace DocuPagePro
 				{
 					return false;
 				}
-				// Everything before the last '\' is the batch folder, and everything from the last
-				// '.' is the extension with its dot. For example, "C:\scans\a.TIF" gives
-				// "C:\scans" and the pattern "*.TIF".
-				lblDirectory.Text = this.openFileDialog1.FileName.Substring(0, this.openFileDialog1.FileName.LastIndexOf(@"\"));
-				strFileListExtension = this.openFileDialog1.FileName.Substring(this.openFileDialog1.FileName.LastIndexOf(@"."));
+				// The file's folder is the batch folder, and its extension, with its dot, makes the
+				// pattern. For example, "C:\scans\a.TIF" gives "C:\scans" and the pattern "*.TIF".
+				lblDirectory.Text = Path.GetDirectoryName(this.openFileDialog1.FileName);
+				strFileListExtension = Path.GetExtension(this.openFileDialog1.FileName);
 				selPath = @"*" + strFileListExtension;
 	
 				loadFileList(lblDirectory.Text, selPath);
@@ -1922,7 +1922,7 @@ namespace DocuPagePro
 			// matches ".tiff" files.
 			foreach (FileInfo fi in di.GetFiles(fExt))
 			{
-				strFileName = fi.FullName.Substring(fi.FullName.LastIndexOf(@"\") + 1).ToString();
+				strFileName = fi.Name;
 				listFiles.Items.Add(strFileName, true);
 				iIndex = listFiles.Items.IndexOf(strFileName);
 				if (!bDataMatches)
