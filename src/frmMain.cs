@@ -768,6 +768,13 @@ namespace DocuPagePro
 		
 			Process process1 = new Process();
 			process1.StartInfo.FileName = file;
+			// Mono shell-executes programs only, so elsewhere than Windows the desktop's opener
+			// opens the file.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				process1.StartInfo.FileName = "xdg-open";
+				process1.StartInfo.Arguments = "\"" + file + "\"";
+			}
 			process1.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
 		
 			try 
@@ -2449,6 +2456,7 @@ namespace DocuPagePro
 				dr2.Close();
 				dr2 = null;
 				bLoadOk = false;
+				isErrors = true;
 			}
 			else
 			{
@@ -2507,6 +2515,7 @@ namespace DocuPagePro
 			while (dr3.Read())
 			{
 				sb.Clear();
+				// bLoadOk holds this row's result; isErrors keeps the batch's.
 				bLoadOk = true; 
 				string fn = dr3.GetString(0).ToString().Trim();
 				string fpl = dr3.GetString(1).ToString().Trim();					// Label
@@ -2714,7 +2723,8 @@ namespace DocuPagePro
 					System.Windows.Forms.MessageBox.Show(this, "No proofing errors found!", "Proof" ,System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
 				}
 			}
-			return bLoadOk;
+			// Any failed row or duplicate name fails the proof, not only the last row.
+			return !isErrors;
 		}//** end ProofContentReport
 
 		//******************************************************************

@@ -25,6 +25,7 @@ namespace DocuPagePro.Tests
 		public List<string> Seen = new List<string>();
 		private Queue<KeyValuePair<string, Action<Form>>> answers = new Queue<KeyValuePair<string, Action<Form>>>();
 		private HashSet<Form> handled = new HashSet<Form>();
+		private HashSet<Form> waiting = new HashSet<Form>();
 		private Timer timer = new Timer();
 
 		public Session()
@@ -58,9 +59,17 @@ namespace DocuPagePro.Tests
 		//******************************************************************
 		private void Answer(object sender, EventArgs e)
 		{
+			// The file dialog's form comes back for each ShowDialog.
+			handled.RemoveWhere(f => !f.Visible);
 			foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
 			{
 				if (f == Main || !f.Modal || !f.Visible || handled.Contains(f)) continue;
+				// A dialog is answered on the tick after the one that first sees it, once it is ready.
+				if (!waiting.Remove(f))
+				{
+					waiting.Add(f);
+					return;
+				}
 				handled.Add(f);
 				string kind = f.GetType().Name;
 				string text = kind == "MessageBoxForm" ? Get<string>(f, "msgbox_text") : kind == "Status" ? Get<Label>(f, "lblMessage").Text : f.Text;
@@ -170,12 +179,30 @@ namespace DocuPagePro.Tests
 			ds.WriteXml(Path.Combine(Templates, name + ".xml"), XmlWriteMode.WriteSchema);
 		}
 
-		/// <summary>Template > Open on the template, then the batch file chosen in the file dialog.</summary>
-		public void Open(string template, string file)
+		/// <summary>Template > Open on the template, then the batch file chosen in the file dialog; reuse answers the question of a known folder.</summary>
+		public void Open(string template, string file, bool? reuse = null)
 		{
 			PickTemplate(template);
 			PickFile(Path.Combine(Batch, file));
+			if (reuse == true) Yes();
+			if (reuse == false) No();
 			Click("menuFileOpen");
+		}
+
+		/// <summary>A session with the base template open on the batch.</summary>
+		public static Session Opened(Action<DataSet> change)
+		{
+			Session s = new Session();
+			s.Template("t", change);
+			s.Open("t", "a.tif");
+			return s;
+		}
+
+		/// <summary>Selects the file in the list, as a click on it does.</summary>
+		public void Select(string file)
+		{
+			Files.SelectedIndex = Files.Items.IndexOf(file);
+			Application.DoEvents();
 		}
 
 		/// <summary>Types the values into the panel for the selected file and leaves the last field.</summary>
