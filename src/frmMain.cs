@@ -3508,11 +3508,12 @@ namespace DocuPagePro
 				// Start a new package beside the working folder
 				if (ci == null)
 				{
-					// Packages are named after the template plus Environment.TickCount, e.g.
-					// "Invoices_123456.zip".
+					// Packages are named after the template plus Environment.TickCount and the
+					// package's number, as two packages can start within one tick, e.g.
+					// "Invoices_123456_0.zip".
 					var zipPath = Path.Combine(
 					   Path.GetDirectoryName(tmpDir),
-					   Path.GetFileNameWithoutExtension(strTemplateFile) + "_" + Environment.TickCount.ToString() + ".zip");
+					   Path.GetFileNameWithoutExtension(strTemplateFile) + "_" + Environment.TickCount.ToString() + "_" + paths.Count.ToString() + ".zip");
 					ci = new ContentIntake(zipPath);
 					paths.Add(zipPath);
 
