@@ -212,7 +212,7 @@ namespace DocuPagePro
 			this.grpUpload.TabStop = false;
 			this.grpUpload.Text = "Upload";
 			PlaceControl(this.grpUpload, this.rbScripted, "rbScripted", "Scripted upload (loader script)", 8, 22, 332, 20);
-			PlaceControl(this.grpUpload, this.rbIntake, "rbIntake", "Content Intake Manager package", 8, 46, 332, 20);
+			PlaceControl(this.grpUpload, this.rbIntake, "rbIntake", "Intake package", 8, 46, 332, 20);
 			AddSettingRow(this.grpUpload, this.txtIntakeFolder, "txtIntakeFolder", "Intake Folder:", 78, 208);
 			AddSettingRow(this.grpUpload, this.txtLoaderPath, "txtLoaderPath", "Loader Path:", 106, 208);
 			AddSettingRow(this.grpUpload, this.txtDefaultCol, "txtDefaultCol", "Default Collection:", 134, 208);
