@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using System.Data;
-using System.Globalization;
 
 namespace DocuPagePro
 {
@@ -630,27 +629,9 @@ namespace DocuPagePro
 		private void LoadTemplate()
 		{
 			dsTemplate = CreateTemplateDataSet();
+			// Read into the template's own tables, so that columns a file lacks take their defaults.
 			if (!strTemplatePath.Equals("") && File.Exists(strTemplatePath))
-			{
-				DataSet dsFile = new DataSet();
-				dsFile.ReadXml(strTemplatePath);
-				foreach (DataTable dt in dsTemplate.Tables)
-				{
-					DataTable src = dsFile.Tables[dt.TableName];
-					if (src == null)
-						continue;
-					foreach (DataRow srcRow in src.Rows)
-					{
-						DataRow dr = dt.NewRow();
-						foreach (DataColumn dc in dt.Columns)
-						{
-							if (src.Columns.Contains(dc.ColumnName) && srcRow[dc.ColumnName] != DBNull.Value)
-								dr[dc] = Convert.ChangeType(srcRow[dc.ColumnName], dc.DataType, CultureInfo.InvariantCulture);
-						}
-						dt.Rows.Add(dr);
-					}
-				}
-			}
+				dsTemplate.ReadXml(strTemplatePath, XmlReadMode.IgnoreSchema);
 			if (dsTemplate.Tables[SETTINGS_TABLE].Rows.Count == 0)
 				dsTemplate.Tables[SETTINGS_TABLE].Rows.Add(dsTemplate.Tables[SETTINGS_TABLE].NewRow());
 			if (dsTemplate.Tables[HIERARCHY_TABLE].Rows.Count == 0)
