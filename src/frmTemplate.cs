@@ -622,8 +622,7 @@ namespace DocuPagePro
 		//******************************************************************
 		//
 		// Loads the template file. A missing file gives the empty template.
-		// Values are copied column by column into the expected tables, so a
-		// missing column or a null value keeps its default.
+		// A missing column or a null value keeps its default.
 		//
 		//******************************************************************
 		private void LoadTemplate()
@@ -634,8 +633,12 @@ namespace DocuPagePro
 				dsTemplate.ReadXml(strTemplatePath, XmlReadMode.IgnoreSchema);
 			if (dsTemplate.Tables[SETTINGS_TABLE].Rows.Count == 0)
 				dsTemplate.Tables[SETTINGS_TABLE].Rows.Add(dsTemplate.Tables[SETTINGS_TABLE].NewRow());
+			// Both sends take the load collection from the <FileName> node, so a new hierarchy has one.
 			if (dsTemplate.Tables[HIERARCHY_TABLE].Rows.Count == 0)
+			{
 				dsTemplate.Tables[HIERARCHY_TABLE].Rows.Add(new object[] {1, -1, NEW_ROOT_TEXT});
+				dsTemplate.Tables[HIERARCHY_TABLE].Rows.Add(new object[] {2, 1, "<FileName>"});
+			}
 			dsTemplate.AcceptChanges();
 		}//** end LoadTemplate
 

@@ -55,9 +55,8 @@ namespace DocuPagePro.Tests
 					Application.DoEvents();
 					TreeView tree = Session.Get<TreeView>(f, "tvHierarchy");
 					tree.Nodes[0].Text = "Store (collection-1) <Root>";
-					tree.SelectedNode = tree.Nodes[0];
-					Session.Press(f, "&Add");
-					tree.SelectedNode.Text = "<dept>";
+					tree.Nodes[0].Nodes[0].Text = "<dept>";
+					tree.SelectedNode = tree.Nodes[0].Nodes[0];
 					Session.Press(f, "&Add");
 					tree.SelectedNode.Text = "<FileName>";
 					Session.Press(f, "&Save");
@@ -80,6 +79,7 @@ namespace DocuPagePro.Tests
 				TreeNode root = t.getTree().Nodes[0];
 				Assert.Equal("Store (collection-1) <Root>", root.Text);
 				Assert.Equal("<FileName>", root.Nodes[0].Nodes[0].Text);
+				Assert.Single(root.Nodes);
 				t.Dispose();
 
 				s.Open("Invoices", "a.tif");
@@ -111,6 +111,8 @@ namespace DocuPagePro.Tests
 		public void NewTemplateGivesEmptyStrings()
 		{
 			frmTemplate t = new frmTemplate(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml"));
+			TreeNode root = t.getTree().Nodes[0];
+			Assert.Equal("<FileName>", frmTemplate.FindNodeByTitle(root, "<FileName>", false).Text);
 			t.Dispose();
 			Assert.Equal("", t.pDefaultPath + t.pFilenameExtension + t.pIntakeFolder + t.pLoaderPath + t.pDefaultCol
 				+ t.pServer + t.pProxy + t.pDomain + t.pLogin + t.pPassword);
