@@ -723,6 +723,7 @@ namespace DocuPagePro
 			{
 				System.Windows.Forms.MessageBox.Show("Internal database does not exist: " + dbPath, "Configuration Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 				System.Windows.Forms.Application.Exit();
+				return;
 			}
 
 			// Index 9 is "Best Fit" in the zoom list.
@@ -1932,7 +1933,9 @@ namespace DocuPagePro
 				strFileName = fi.Name;
 				listFiles.Items.Add(strFileName, true);
 				iIndex = listFiles.Items.IndexOf(strFileName);
-				if (!bDataMatches)
+				// A reused batch has no row yet for a file added to the folder since, so it gets one
+				// as in a new batch.
+				if ((!bDataMatches) || (GetDocIdFromDB(iIndex, true) < 0))
 				{
 					// isChecked -1 is the Access value for true, so new files start checked.
 					strSQL = "insert into [Batch Data] (Batch_Folder, FileName, isChecked) "
@@ -2933,63 +2936,73 @@ namespace DocuPagePro
 			of.WriteLine("<H3>Errors Encountered</H3>");
 			of.WriteLine("<ul>");
 
-			// Runs every .dsx in the batch folder. GenerateDSX cleared older ones first through
-			// deleteDSX.
-			string[] arrFileNames = System.IO.Directory.GetFiles(lblDirectory.Text.ToString(), @"*.dsx");
-
-			if (arrFileNames.Length > 0)
+			// The report and the status window are closed, and the main window restored, even when a
+			// loader fails to start or leaves no log.
+			try
 			{
-				for (int i = 0; (i < arrFileNames.Length) && (!bCancel); i += 1)
+				// Runs every .dsx in the batch folder. GenerateDSX cleared older ones first through
+				// deleteDSX.
+				string[] arrFileNames = System.IO.Directory.GetFiles(lblDirectory.Text.ToString(), @"*.dsx");
+
+				if (arrFileNames.Length > 0)
 				{
-					loadStatus.pLoadFile = arrFileNames[i].ToString();
-					loadStatus.pLoadStatus = "Loading...";
-					loadCnt = i + 1;
-					loadStatus.pLoadCount = "Processing " + loadCnt + " of " + arrFileNames.Length;
-					loadStatus.Refresh();
-
-					this.statusBar1.Panels[0].Text = "Loading: " + arrFileNames[i].ToString();
-					this.Refresh();
-
-					Process proc = new Process();
-					proc.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
-					proc.StartInfo.WorkingDirectory = lblDirectory.Text.ToString();
-					proc.StartInfo.FileName = dsaxess_path;
-					// The script path is quoted so a folder with spaces passes as one argument.
-					proc.StartInfo.Arguments = "\"" + arrFileNames[i].ToString() + "\"";
-
-					proc.Start();
-					// Scripts run one at a time, and each must finish before its log is read.
-					proc.WaitForExit();
-					proc.Close();
-					proc.Dispose();
-					proc = null;
-
-					if (iDelay > 0)
-						Thread.Sleep(iDelay);
-
-					if (!ProcessLogFile(of, arrFileNames[i].ToString() + ".log"))
+					for (int i = 0; (i < arrFileNames.Length) && (!bCancel); i += 1)
 					{
-						loadStatus.pLoadStatus = "Failed";
-						bpOk = false;
-					}
+						loadStatus.pLoadFile = arrFileNames[i].ToString();
+						loadStatus.pLoadStatus = "Loading...";
+						loadCnt = i + 1;
+						loadStatus.pLoadCount = "Processing " + loadCnt + " of " + arrFileNames.Length;
+						loadStatus.Refresh();
 
-					loadStatus.pLoadStatus = "Loaded";
-					// Cancel is checked after each script, so the current script always finishes.
-					if (loadStatus.pCancel)
-					{
-						bCancel = true;
+						this.statusBar1.Panels[0].Text = "Loading: " + arrFileNames[i].ToString();
+						this.Refresh();
+
+						Process proc = new Process();
+						proc.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
+						proc.StartInfo.WorkingDirectory = lblDirectory.Text.ToString();
+						proc.StartInfo.FileName = dsaxess_path;
+						// The script path is quoted so a folder with spaces passes as one argument.
+						proc.StartInfo.Arguments = "\"" + arrFileNames[i].ToString() + "\"";
+
+						proc.Start();
+						// Scripts run one at a time, and each must finish before its log is read.
+						proc.WaitForExit();
+						proc.Close();
+						proc.Dispose();
+						proc = null;
+
+						if (iDelay > 0)
+							Thread.Sleep(iDelay);
+
+						if (!ProcessLogFile(of, arrFileNames[i].ToString() + ".log"))
+						{
+							loadStatus.pLoadStatus = "Failed";
+							bpOk = false;
+						}
+						else
+						{
+							loadStatus.pLoadStatus = "Loaded";
+						}
+						// Cancel is checked after each script, so the current script always finishes.
+						if (loadStatus.pCancel)
+						{
+							bCancel = true;
+						}
 					}
 				}
 			}
-			of.WriteLine("</ul>");
-			of.WriteLine("</body>");
-			of.WriteLine("</html>");
-			of.Flush();
-			of.Close();
-			this.WindowState = FormWindowState.Normal;
-			loadStatus.Close();
-			loadStatus.Dispose();
-			loadStatus = null;
+			finally
+			{
+				of.WriteLine("</ul>");
+				of.WriteLine("</body>");
+				of.WriteLine("</html>");
+				of.Flush();
+				of.Close();
+				this.WindowState = FormWindowState.Normal;
+				loadStatus.Close();
+				loadStatus.Dispose();
+				loadStatus = null;
+			}
 
 			return bpOk;
 		}//**end loadDSX
@@ -3285,7 +3298,16 @@ namespace DocuPagePro
 								tst1 = Path.Combine(strTmpStr, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()), tst2 + strFileListExtension);
 								Directory.CreateDirectory(Path.GetDirectoryName(tst1));
 							}
-							File.Copy(lblDirectory.Text.ToString() + "\\" + currFileName.ToString(), tst1, true);
+							try
+							{
+								File.Copy(lblDirectory.Text.ToString() + "\\" + currFileName.ToString(), tst1, true);
+							}
+							catch (Exception)
+							{
+								// The script is closed before the error goes on, so it is not left open.
+								of.Close();
+								throw;
+							}
 						}
 					}
 					else

@@ -15,7 +15,8 @@ namespace DocuPagePro.Tests
 		//******************************************************************
 		//
 		// Template > Open lists the batch checked; reopening the folder
-		// asks, and Yes brings the stored values back.
+		// asks, and Yes brings the stored values back. A file added to
+		// the folder since is listed checked and keeps what is entered.
 		//
 		//******************************************************************
 		[Fact]
@@ -29,6 +30,14 @@ namespace DocuPagePro.Tests
 				s.Open("t", "b.tif", true);
 				Assert.Contains("MessageBoxForm: Batch already exists in database. Use existing property values?", s.Seen);
 				Assert.Equal("Invoice A", s.Field("Title").Text);
+				File.Copy(Path.Combine(s.Batch, "a.tif"), Path.Combine(s.Batch, "d.tif"));
+				s.Open("t", "b.tif", true);
+				Assert.Equal(4, s.Files.CheckedItems.Count);
+				s.Select("d.tif");
+				s.Enter("Title", "Invoice D");
+				s.Select("a.tif");
+				s.Select("d.tif");
+				Assert.Equal("Invoice D", s.Field("Title").Text);
 			}
 		}
 
