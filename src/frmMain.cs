@@ -3586,8 +3586,8 @@ namespace DocuPagePro
 			// name.
 			OdbcCommand cmd1 = null;
 			string strSQL1 = "";
-			string fSQL;
-			string fDocucshareProp;
+			string fValue;
+			string fDocushareProp;
 			int txtDocId = -1;
 
 			txtDocId = GetDocIdFromDB(fIndex, false);
@@ -3623,7 +3623,7 @@ namespace DocuPagePro
 				while (dr1.Read())
 				{
 					rtnId = -1;
-					fDocucshareProp = dr1.GetString(0).ToString();
+					fDocushareProp = dr1.GetString(0).ToString();
 					// A zero IsExpression sends the entered value; any other value sends the
 					// expanded expression.
 					rtnId = dr1.GetInt16(1);
@@ -3631,28 +3631,28 @@ namespace DocuPagePro
 					{
 						if (rtnId == 0)
 						{
-							fSQL = dr1.GetString(3).ToString();
+							fValue = dr1.GetString(3).ToString();
 						}
 						else
 						{
-							fSQL = dr1.GetString(2).ToString();
+							fValue = dr1.GetString(2).ToString();
 						}
 					}
 					catch (Exception)
 					{
 						// A Null column makes GetString throw, so the property goes out empty
 						// after the message.
-						fSQL = "";
-						System.Windows.Forms.MessageBox.Show(this, "Found data error for property: " + fDocucshareProp + " (Expression)", "DocuPagePro");
+						fValue = "";
+						System.Windows.Forms.MessageBox.Show(this, "Found data error for property: " + fDocushareProp + " (Expression)", "DocuPagePro");
 					}
 					string dataType = dr1.GetString(4).ToString();
 					if (dataType.Equals("Date"))
 					{
 						try
 						{
-							intMonth = System.Convert.ToInt32(System.Convert.ToDateTime(fSQL).Month);
-							intDay = System.Convert.ToInt32(System.Convert.ToDateTime(fSQL).Day);
-							intYear = System.Convert.ToInt32(System.Convert.ToDateTime(fSQL).Year);
+							intMonth = System.Convert.ToInt32(System.Convert.ToDateTime(fValue).Month);
+							intDay = System.Convert.ToInt32(System.Convert.ToDateTime(fValue).Day);
+							intYear = System.Convert.ToInt32(System.Convert.ToDateTime(fValue).Year);
 
 							// The date part comes from the entered value and the time part from
 							// the clock at generation, padded to two digits. For example, month 3,
@@ -3692,12 +3692,12 @@ namespace DocuPagePro
 								case "System.IO.StreamWriter":
 									StreamWriter of = (StreamWriter)emitter;
 									// DSX loader script
-									of.WriteLine("setprops \"%ItemHandle%\" \"" + fDocucshareProp + "=" + strDateStr.Replace(@"""", "&#34;") + "\"");
+									of.WriteLine("setprops \"%ItemHandle%\" \"" + fDocushareProp + "=" + strDateStr.Replace(@"""", "&#34;") + "\"");
 									break;
 								// Content Intake version
 								case "DocuPagePro.ContentIntake":
 									var ci = (ContentIntake)emitter;
-									ci.addAttribute(fDocucshareProp, (strDateStr.Replace(@"""", "&#34;")));
+									ci.addAttribute(fDocushareProp, (strDateStr.Replace(@"""", "&#34;")));
 									break;
 								default:
 									System.Windows.Forms.MessageBox.Show(this, "Unrecognized emitter type: " + emitter.GetType().ToString(), "DocuPagePro");
@@ -3706,7 +3706,7 @@ namespace DocuPagePro
 						}
 						catch (Exception)
 						{
-							System.Windows.Forms.MessageBox.Show(this, "Error found in property: " + fDocucshareProp + ". Could not convert to Date format. Please review entered data.", "DocuPagePro");
+							System.Windows.Forms.MessageBox.Show(this, "Error found in property: " + fDocushareProp + ". Could not convert to Date format. Please review entered data.", "DocuPagePro");
 						}
 					}
 					else
@@ -3716,12 +3716,12 @@ namespace DocuPagePro
 							case "System.IO.StreamWriter":
 								StreamWriter of = (StreamWriter)emitter;
 								// DSX loader script
-								of.WriteLine("setprops \"%ItemHandle%\" \"" + fDocucshareProp + "=" + fSQL.Replace(@"""", "&#34;") + "\"");
+								of.WriteLine("setprops \"%ItemHandle%\" \"" + fDocushareProp + "=" + fValue.Replace(@"""", "&#34;") + "\"");
 								break;
 							// Content Intake version
 							case "DocuPagePro.ContentIntake":
 								var ci = (ContentIntake)emitter;
-								ci.addAttribute(fDocucshareProp, (fSQL.Replace(@"""", "&#34;")));
+								ci.addAttribute(fDocushareProp, (fValue.Replace(@"""", "&#34;")));
 								break;
 							default:
 								System.Windows.Forms.MessageBox.Show(this, "Unrecognized emitter type: " + emitter.GetType().ToString(), "DocuPagePro");
