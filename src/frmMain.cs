@@ -1638,7 +1638,7 @@ namespace DocuPagePro
          this.strIntakeFolder = frmTmp.pIntakeFolder;
 		   
 			// Pause between calls
-			this.iDelay = Convert.ToInt32(frmTmp.pLoadDelay);
+			this.iDelay = frmTmp.pLoadDelay;
 
 			frmTmp.Dispose();
 
@@ -3185,7 +3185,7 @@ namespace DocuPagePro
 			int iExpireYears = fm.pExpirationYears;
 
 			// Pause between calls
-			iDelay = System.Convert.ToInt32(fm.pLoadDelay);
+			iDelay = fm.pLoadDelay;
 
 			// Server specific attributes
 			dsaxess_path = fm.pLoaderPath;
@@ -3650,18 +3650,18 @@ namespace DocuPagePro
 					{
 						try
 						{
-							intMonth = System.Convert.ToInt32(System.Convert.ToDateTime(fValue).Month);
-							intDay = System.Convert.ToInt32(System.Convert.ToDateTime(fValue).Day);
-							intYear = System.Convert.ToInt32(System.Convert.ToDateTime(fValue).Year);
+							intMonth = System.Convert.ToDateTime(fValue).Month;
+							intDay = System.Convert.ToDateTime(fValue).Day;
+							intYear = System.Convert.ToDateTime(fValue).Year;
 
 							// The date part comes from the entered value and the time part from
 							// the clock at generation, padded to two digits. For example, month 3,
 							// day 9 at 7:05:02 gives "<year>-3-9T07:05:02Z".
 							strDateStr = intYear.ToString() + "-" + intMonth.ToString() + "-" + intDay.ToString();
 							
-							intHour = System.Convert.ToInt32(System.DateTime.Now.Hour);
-							intMin = System.Convert.ToInt32(System.DateTime.Now.Minute);
-							intSec = System.Convert.ToInt32(System.DateTime.Now.Second);
+							intHour = System.DateTime.Now.Hour;
+							intMin = System.DateTime.Now.Minute;
+							intSec = System.DateTime.Now.Second;
 							strDateStr = strDateStr + "T";
 							if (intHour.ToString().Length == 1)
 							{
