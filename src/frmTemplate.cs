@@ -694,7 +694,7 @@ namespace DocuPagePro
 
 		private static decimal Clamp(System.Windows.Forms.NumericUpDown num, int value)
 		{
-			return Math.Max(num.Minimum, Math.Min(num.Maximum, (decimal)value));
+			return Math.Max(num.Minimum, Math.Min(num.Maximum, value));
 		}
 
 		//******************************************************************
